@@ -28,6 +28,10 @@ namespace EVMETOR.GLog
                     string fileFullPath = String.Format(@"{0}\Log.txt", dir);
                     #endregion
 
+                    if (!Directory.Exists(dir))
+                    {
+                        Directory.CreateDirectory(dir);
+                    }
                     //Log文件属性改为正常，读写状态
                     if (File.Exists(fileFullPath) && File.GetAttributes(fileFullPath) != FileAttributes.Normal)
                     {
@@ -109,7 +113,7 @@ namespace EVMETOR.GLog
                     // written for it.
                     strData += ex.ToString();
                     objStreamWriter = new StreamWriter(objFileStream);
-                    objStreamWriter.Write(strData);
+                    objStreamWriter.Write(strData + "\r\n");
                     objStreamWriter.Flush();
                     objStreamWriter.Close();
                     #endregion
